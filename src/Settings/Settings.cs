@@ -28,7 +28,7 @@ namespace connOrca
         public static void initiateSettings()
         {
             //set settings file location as the absolute path solver
-            settingFile_location = Directory.GetParent(Environment.GetCommandLineArgs()[0]).FullName + @"\settings.ini";
+            settingFile_location = Path.Combine(Directory.GetParent(Environment.GetCommandLineArgs()[0]).FullName, "settings.ini");
             readSettings();
         }
         public static void readSettings()

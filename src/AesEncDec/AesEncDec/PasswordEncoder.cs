@@ -24,11 +24,18 @@ namespace connOrca
             rijndael.Mode = CipherMode.CBC;
             rijndael.Padding = PaddingMode.PKCS7;
 
-            byte[] encrypted = Convert.FromBase64String(text);
-            using (var decryptor = rijndael.CreateDecryptor())
+            try
             {
-                var data = decryptor.TransformFinalBlock(encrypted, 0, encrypted.Length);
-                return Encoding.Unicode.GetString(data);
+                byte[] encrypted = Convert.FromBase64String(text);
+                using (var decryptor = rijndael.CreateDecryptor())
+                {
+                    var data = decryptor.TransformFinalBlock(encrypted, 0, encrypted.Length);
+                    return Encoding.Unicode.GetString(data);
+                }
+            }
+            catch (Exception e) when (e is FormatException || e is CryptographicException)
+            {
+                return "error";//暗号化されていない値
             }
         }
 
