@@ -70,6 +70,8 @@ namespace connOrca.Tests
             string settings = Settings(OrcaStandIn.Password);
             Assert.Equal("Patient ID:1\nPatient Name:山田　太郎\nPatient ID:2\nPatient Name:山田　花子\n", Run(settings, "/k", "山田"));
             Assert.Equal("", Run(settings, "/k", "鈴木"));
+            // a record with no birth date or sex is listed all the same
+            Assert.Equal("Patient ID:6\nPatient Name:佐藤　健\n", Run(settings, "/k", "佐藤"));
         }
 
         [Theory]

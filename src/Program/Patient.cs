@@ -7,8 +7,8 @@ namespace connOrca
         public string pt_id { get; set; }
         public string pt_name { get; set; }
         public string furigana { get; set; }
-        public DateTime birthday { get; set; }
-        public int gender { get; set; }
+        public DateTime? birthday { get; set; }
+        public int? gender { get; set; }
         public string gender_str { get; set; }
         public string pt_memo { get; set; }
     }

@@ -288,12 +288,13 @@ namespace connOrca
                                         pt_id = ptID,
                                         pt_name = ptName,
                                         furigana = ptKana,
-                                        birthday = DateTime.Parse(ptBirthday),
-                                        gender = int.Parse(ptGender),
+                                        birthday = ptBirthday == null ? null : DateTime.Parse(ptBirthday),
+                                        gender = ptGender == null ? null : int.Parse(ptGender),
                                         gender_str = ptGender_str,
                                         pt_memo = ptMemo
                                     });
                                 }
+                                ptID = ptName = ptKana = ptBirthday = ptGender = ptGender_str = null;
                             }
                         }
                     }
@@ -303,6 +304,7 @@ namespace connOrca
                 }
                 catch (Exception)
                 {
+                    return null;
                 }
 
                 return list;
