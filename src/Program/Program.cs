@@ -108,7 +108,6 @@ namespace connOrca
                 if (e.Status == WebExceptionStatus.ProtocolError)
                 {
                     HttpWebResponse errorRes = (HttpWebResponse)e.Response;
-                    int errorNum = (int)errorRes.StatusCode;
                     errorRes.Close();
                 }
                 return false;
@@ -212,7 +211,6 @@ namespace connOrca
                 if (e.Status == WebExceptionStatus.ProtocolError)
                 {
                     HttpWebResponse errorRes = (HttpWebResponse)e.Response;
-                    int errorNum = (int)errorRes.StatusCode;
                     errorRes.Close();
                 }
                 return null;
