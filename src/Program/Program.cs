@@ -39,11 +39,11 @@ namespace connOrca
                         if(IsOnlyNumber(args[0]))
                         {
                             // 情報を取得
-                            bool isGetSucceessful = false;
+                            bool isGetSuccessful = false;
                             for(int i = 0; i < 5;i++)
                             {
-                                isGetSucceessful = RetPtInfo(args[0]);
-                                if (isGetSucceessful) break;
+                                isGetSuccessful = RetPtInfo(args[0]);
+                                if (isGetSuccessful) break;
                             }
                         }
                         else //引数が数値でない場合
