@@ -94,17 +94,17 @@ namespace connOrca
 
         private static string readItemSettingFromText(string text, string itemName)
         {
-            int spointDBserver = text.IndexOf(itemName);
-            if (spointDBserver == -1 ) return "";
-            else return getUntilNewLine(text, spointDBserver + itemName.Length);
+            int itemStart = text.IndexOf(itemName);
+            if (itemStart == -1 ) return "";
+            else return getUntilNewLine(text, itemStart + itemName.Length);
         }
 
 
         //startPoint から改行まで文字を返す
-        private static string getUntilNewLine(string text, int strPoint)
+        private static string getUntilNewLine(string text, int startPoint)
         {
             string returnText = "";
-            for (int i = strPoint; i < text.Length; i++)
+            for (int i = startPoint; i < text.Length; i++)
             {
                 if (text[i].ToString() != "\r" && text[i].ToString() != "\n")
                 {
