@@ -107,8 +107,7 @@ namespace connOrca
             {
                 if (e.Status == WebExceptionStatus.ProtocolError)
                 {
-                    HttpWebResponse errorRes = (HttpWebResponse)e.Response;
-                    errorRes.Close();
+                    e.Response.Close();
                 }
                 return false;
             }
@@ -210,8 +209,7 @@ namespace connOrca
             {
                 if (e.Status == WebExceptionStatus.ProtocolError)
                 {
-                    HttpWebResponse errorRes = (HttpWebResponse)e.Response;
-                    errorRes.Close();
+                    e.Response.Close();
                 }
                 return null;
             }
